@@ -111,17 +111,17 @@ internal class Program
             // 逐条读取 ZIP 中的文件路径。
             foreach (ZipArchiveEntry entry in archive.Entries)
             {
-                string zipPathValue =
+                string entryPath =
                     ToUnixPath(entry.FullName);
 
-                if (zipPathValue.StartsWith(
+                if (entryPath.StartsWith(
                         "Graphics/ColorGrading/",
                         StringComparison.OrdinalIgnoreCase)
-                    && zipPathValue.EndsWith(
+                    && entryPath.EndsWith(
                         ".png",
                         StringComparison.OrdinalIgnoreCase))
                 {
-                    urls.Add(zipPathValue);
+                    urls.Add(entryPath);
                 }
             }
 
