@@ -125,7 +125,7 @@ internal class Program
                 }
             }
 
-            // 没有找到符合区块的文件时，不输出该 MOD。
+            // 没有找到符合条件的文件时，不输出该 MOD。
             if (urls.Count == 0)
                 return 0;
 
